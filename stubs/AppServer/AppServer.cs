@@ -96,9 +96,8 @@ namespace AppServer
             string filter = Convert.ToString(Params[0]);
             lock (Providers)
             {
-                var records = Provider(ProviderName).Where(r => r.Contains(filter) && r.Contains(CommandText)).ToList();
-                if (Count >= 0)
-                    records = records.Take(Count).ToList();
+                var matching = Provider(ProviderName).Where(r => r.Contains(filter) && r.Contains(CommandText));
+                var records = (Count >= 0 ? matching.Take(Count) : matching).ToList();
                 RecsOut = records.Count;
                 return Packet(records);
             }
