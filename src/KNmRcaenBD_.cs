@@ -77,16 +77,9 @@ namespace KNmRcaenBD
                 }
                 return Result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException tE)
             {
-                InicializaServer();
-                Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (Result == null)
-                {
-                    return DBNull.Value;
-                }
-                return Result;
+                throw new COMException(tE.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -526,15 +519,9 @@ namespace KNmRcaenBD
 
                 return LiParam;
             }
-            catch (TimeoutException)
+            catch (TimeoutException tE)
             {
-                InicializaServer();
-                LaDataIn = (object[])pDataIN;
-
-                LiParam = com.EjecutarSQL(LaDataIn, out LaDataOut, out pStError);
-                pDataOUT = LaDataOut;
-
-                return LiParam;
+                throw new COMException(tE.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -21,6 +21,9 @@ namespace AppServer
         public static string LastSalidas;
         public static object[] LastRMT;
 
+        /// <summary>When set, the next AS_ApplyUpdates (after applying) or EjecutarSQL waits for it before it replies.</summary>
+        public static ManualResetEvent ReplyGate;
+
         bool loggedIn;
         string company;
 
@@ -85,6 +88,7 @@ namespace AppServer
                     Providers[ProviderName] = new List<string>();
                 Providers[ProviderName].AddRange(Text(Delta).Split('\n'));
             }
+            Interlocked.Exchange(ref ReplyGate, null)?.WaitOne();
             ErrorCount = 0;
             return null;
         }
@@ -183,6 +187,7 @@ namespace AppServer
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Call("EjecutarSQL", pDataIN[0]);
+            Interlocked.Exchange(ref ReplyGate, null)?.WaitOne();
             pDataOUT = pDataIN;
             pStError = "";
             return pDataIN.Length;

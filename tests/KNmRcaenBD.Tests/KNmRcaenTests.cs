@@ -1,9 +1,11 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace KNmRcaenBD.Tests
@@ -18,6 +20,7 @@ namespace KNmRcaenBD.Tests
         readonly int port = FreePort();
         ServiceHost host;
         readonly KNmRcaen proxy = new KNmRcaen();
+        readonly ManualResetEvent heldReply = new ManualResetEvent(false);
         readonly string provider;
         object owner;
         int count;
@@ -31,6 +34,7 @@ namespace KNmRcaenBD.Tests
 
         public void Dispose()
         {
+            heldReply.Set();
             proxy.Dispose();
             host.Abort();
         }
@@ -144,12 +148,38 @@ namespace KNmRcaenBD.Tests
             RestartServer(Password);
             object parameters = "";
             Assert.Equal("a 1", Read("", ref parameters));
-            RestartServer(Password);
-            Assert.Same(DBNull.Value, Write("a 2"));
-            RestartServer(Password);
+        }
+
+        /// <summary>The server holds its next reply, of AS_ApplyUpdates or EjecutarSQL, past a one-second client timeout.</summary>
+        void HoldNextReply()
+        {
+            AppServer.AppServer.ReplyGate = heldReply;
+            var channel = (IContextChannel)typeof(KNmRcaen).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy);
+            channel.OperationTimeout = TimeSpan.FromSeconds(1);
+        }
+
+        void LoginAgain()
+        {
+            proxy.Set_Appserver("127.0.0.1", port.ToString());
+            Login();
+        }
+
+        [Fact]
+        public void TimedOutWrites_AreNotSentAgain()
+        {
+            Login();
+            HoldNextReply();
+            Assert.Matches("^System.TimeoutExceptionEl tiempo de inactividad", Assert.Throws<COMException>(() => Write("a 1")).Message);
+            LoginAgain();
+            HoldNextReply();
             object output;
             string error;
-            Assert.Equal(1, proxy.EjecutarSQL(new object[] { "SELECT 1" }, out output, out error));
+            Assert.Matches("^System.TimeoutException  El tiempo de inactividad",
+                Assert.Throws<COMException>(() => proxy.EjecutarSQL(new object[] { "DELETE" }, out output, out error)).Message);
+            heldReply.Set();
+            LoginAgain();
+            object parameters = "";
+            Assert.Equal("a 1", Read("", ref parameters));
         }
 
         [Fact]
