@@ -582,14 +582,16 @@ namespace KNmRcaenBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one. Every reconnect through
-            // InicializaServer goes through here.
+            // Aborts the previous channel, which may be faulted, before replacing it. Every
+            // reconnect through InicializaServer goes through here.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<ServiceReference.IKNmRcaenWCF>(valueA, valueB).Channel;
         }
 
         /// <summary>
-        /// A faulted channel must be aborted, because Close on it throws. Only the current channel
-        /// is released; channels replaced earlier by Set_Appserver are not.
+        /// A faulted channel must be aborted, because Close on it throws. Channels replaced earlier
+        /// were aborted by Set_Appserver.
         /// </summary>
         public void Dispose()
         {

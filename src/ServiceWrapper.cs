@@ -15,6 +15,8 @@ namespace KactusDiscovery
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
                 new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
             Channel = factory.CreateChannel();
+            // The factory serves this one channel and goes with it.
+            ((ICommunicationObject)Channel).Closed += (sender, e) => factory.Abort();
         }
     }
 }
