@@ -150,7 +150,11 @@ namespace KNmRcaenBD.Tests
             Assert.Equal("a 1", Read("", ref parameters));
         }
 
-        /// <summary>The server holds its next reply, of AS_ApplyUpdates or EjecutarSQL, past a one-second client timeout.</summary>
+        /// <summary>
+        /// The server holds its next reply, of AS_ApplyUpdates or EjecutarSQL, past a one-second client
+        /// timeout. Held replies go out only at Dispose: under Mono, a reply to an aborted channel sent
+        /// while a new channel opens stalls the listener.
+        /// </summary>
         void HoldNextReply()
         {
             AppServer.AppServer.ReplyGate = heldReply;
@@ -176,7 +180,6 @@ namespace KNmRcaenBD.Tests
             string error;
             Assert.Matches("^System.TimeoutException  El tiempo de inactividad",
                 Assert.Throws<COMException>(() => proxy.EjecutarSQL(new object[] { "DELETE" }, out output, out error)).Message);
-            heldReply.Set();
             LoginAgain();
             object parameters = "";
             Assert.Equal("a 1", Read("", ref parameters));
