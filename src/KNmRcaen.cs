@@ -10,7 +10,7 @@ namespace KNmRcaenBD
     [ComVisible(true), Guid("F52BCE54-4A85-4D45-8976-B781CFF7314D")]
     public interface IAppServerProxy
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -38,8 +38,8 @@ namespace KNmRcaenBD
         object g_data_out;
         string g_Txterror;
 
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         /// <summary>
         /// Text used in place of the exception message for connection and timeout failures, shown
@@ -568,7 +568,7 @@ namespace KNmRcaenBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin does not throw on CommunicationException or TimeoutException; it
             // returns 0 instead. A reconnect that fails at the network level therefore passes this
             // check, and the retried call then raises its own exception.
@@ -578,15 +578,15 @@ namespace KNmRcaenBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // Aborts the previous channel, which may be faulted, before replacing it. Every
             // reconnect through InicializaServer goes through here.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<ServiceReference.IKNmRcaenWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmRcaenWCF>(host, port).Channel;
         }
 
         /// <summary>
