@@ -289,11 +289,9 @@ namespace KNmRcaenBD
                 // replaces the last good value.
                 g_data_in = p_data_in;
 
-                object[] LstrParam = (object[])p_data_in;
-
                 object[] LaDataOut;
 
-                int LiParam = com.ProgramLogin(LstrParam, out LaDataOut, out p_txtError);
+                int LiParam = com.ProgramLogin((object[])p_data_in, out LaDataOut, out p_txtError);
                 p_data_out = LaDataOut;
 
                 return LiParam;
@@ -411,10 +409,8 @@ namespace KNmRcaenBD
         {
             try
             {
-                object[] LaDataIn = (object[])pArrPrograma;
-
                 object[] LaDataOut;
-                com.BuscarPathProgramaArreglo(LaDataIn, pStParams, pStTipUsua, pStCodUsua, out LaDataOut);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out LaDataOut);
                 pDataOUT = LaDataOut;
 
             }
@@ -440,11 +436,7 @@ namespace KNmRcaenBD
         {
             try
             {
-                object[] LaDataIn = (object[])pDataIN;
-
-                int LiParam = com.GenerarRMT(LaDataIn);
-
-                return LiParam;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException faultEx)
             {
@@ -468,9 +460,7 @@ namespace KNmRcaenBD
         {
             try
             {
-                object[] LaDataIn = (object[])pDataIN;
-
-                com.AsignaEmpresa(LaDataIn);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException faultEx)
             {
@@ -533,11 +523,9 @@ namespace KNmRcaenBD
         {
             try
             {
-                object[] LaDataIn = (object[])p_Entrada;
-
                 object[] LaDataOut;
                 
-                int LiParam = com.Reporte(LaDataIn, out LaDataOut, ref pTxterror);
+                int LiParam = com.Reporte((object[])p_Entrada, out LaDataOut, ref pTxterror);
                 p_Salida = LaDataOut;
                 
                 return LiParam;
